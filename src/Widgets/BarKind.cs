@@ -1,0 +1,3 @@
+namespace ValHUD.Widgets;
+
+public enum BarKind { Health, Stamina, Eitr, Adrenaline }
