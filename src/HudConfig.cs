@@ -154,16 +154,16 @@ namespace ValHUD
             BindLayoutSettings(cfg);
 
             var pal = defaults.Palette;
-            Health = Register(new BarConfig(cfg, "01. Health Bar", BarDefaults(defaults.Health, pal.Health, pal.HealthEnd, pal, "first-aid.png", 3f), false, null, showValuePosition: true));
+            Health = Register(new BarConfig(cfg, "01. Health Bar", BarDefaults(defaults.Health, pal.Health, pal.HealthEnd, pal, "first-aid.png", 3f), false, null, shield: true));
             // The other bars auto-hide after 1s; health waits 3s.
             Stamina = Register(new BarConfig(cfg, "02. Stamina Bar", BarDefaults(defaults.Stamina, pal.Stamina, pal.StaminaEnd, pal, "sneaker-move.png"), false));
             Eitr = Register(new BarConfig(cfg, "03. Eitr Bar", BarDefaults(defaults.Eitr, pal.Eitr, pal.EitrEnd, pal, "lightning.png"), true, "no eitr at all (no eitr food active)"));
             Adrenaline = Register(new BarConfig(cfg, "04. Adrenaline Bar", BarDefaults(defaults.Adrenaline, pal.Adrenaline, pal.AdrenalineEnd, pal, "fire.png"), true, "no adrenaline at all (no adrenaline trinket equipped)"));
 
-            Guardian = Register(new SlotConfig(cfg, "05. Forsaken Power", SlotDefaults(defaults.Guardian, pal, showName: defaults.GuardianShowName, guardian: true), guardian: true));
+            Guardian = Register(new SlotConfig(cfg, "05. Forsaken Power", SlotDefaults(defaults.Guardian, pal, showName: defaults.GuardianShowName, guardian: true), isGuardian: true));
             BindPowerGlows(cfg);
             for (int i = 0; i < FoodCount; i++)
-                Foods.Add(Register(new SlotConfig(cfg, string.Format("{0:00}. Food {1}", 6 + i, i + 1), SlotDefaults(defaults.Foods[i], pal, false, false))));
+                Foods.Add(Register(new SlotConfig(cfg, string.Format("{0:00}. Food {1}", 6 + i, i + 1), SlotDefaults(defaults.Foods[i], pal, false, false), false)));
 
             Weight = Register(new WeightConfig(cfg, new WeightSpec()));
             Xp = Register(new XpBarConfig(cfg));

@@ -58,11 +58,11 @@ internal class SlotConfig : ElementConfig
         Visible = B("Visible", true, "Shows this " + noun + " slot.");
         Anchor = B("Anchor", d.Anchor,
             "The screen point this slot is positioned from: a corner, the middle of the top or bottom edge, or the Center." +
-            " X and Y move the slot's center away from it. Example: BottomCenter with X = -170 and Y = 220 = left of the middle, 220 above the bottom edge.", posRestart: true);
-        X = F("X", d.X, -4000f, 4000f, "Horizontal distance from Anchor to the slot's center (positive = right). Every distance is multiplied by General > Scale.", posRestart: true);
-        Y = F("Y", d.Y, -4000f, 4000f, "Vertical distance from Anchor to the slot's center (positive = up).", posRestart: true);
+            " X and Y move the slot's center away from it. Example: BottomCenter with X = -170 and Y = 220 = left of the middle, 220 above the bottom edge.", layout: true);
+        X = F("X", d.X, -4000f, 4000f, "Horizontal distance from Anchor to the slot's center (positive = right). Every distance is multiplied by General > Scale.", layout: true);
+        Y = F("Y", d.Y, -4000f, 4000f, "Vertical distance from Anchor to the slot's center (positive = up).", layout: true);
         Rotation = F("Rotation", d.Rotation, -180f, 180f,
-            "Turns the whole slot, with its icon and texts, around its center, in degrees (positive = counter-clockwise).", posRestart: true);
+            "Turns the whole slot, with its icon and texts, around its center, in degrees (positive = counter-clockwise).", layout: true);
         Size = F("Size", d.Size, 16f, 600f,
             "Width and height of the slot. The icon and texts have their own sizes and positions, measured from the slot's center.");
         Shape = B("Shape", d.Shape, "Diamond, Square or Circle.");

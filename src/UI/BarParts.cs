@@ -74,7 +74,7 @@ internal static class BarParts
         // The box is sized from the font: 8 font-sizes wide and 1.3 tall, so 160 x 26 at size 20.
         var text = UiUtil.Text("Value", root, Vector2.zero,
             new Vector2(size * 8f, size * 1.3f), size, horizontal,
-            bold: true, outlineColor: spec.Text);
+            true, spec.Text);
 
         RectTransform rect = text.rectTransform;
         rect.anchorMin = rect.anchorMax = anchor;
@@ -255,7 +255,7 @@ internal sealed class ShieldLabel
             float size = spec.FontSize;
             var text = UiUtil.Text("ShieldText", _group, Vector2.zero,
                 new Vector2(size * 6f, size * 1.3f), size, TextAlignmentOptions.Midline,
-                bold: true, outlineColor: spec.Text);
+                true, spec.Text);
             _label = new ValueLabel(text, spec.Format);
         }
         Place();

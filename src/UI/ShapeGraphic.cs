@@ -414,7 +414,7 @@ public class ShapeGraphic : MaskableGraphic
     /// <summary>A sub-portion of a profiled edge, t re-zeroed to 0..1 across [t0, t1];
     /// the endpoints interpolate in so the strip stays exact. addX is added to every
     /// point's x offset.</summary>
-    public static Vector2[] SubEdge(Vector2[] edge, float t0, float t1, float addX)
+    public static Vector2[] SubEdge(Vector2[] edge, float t0, float t1, float addX = 0f)
     {
         // The result always has at least the two interpolated endpoints. When t0 equals t1 no
         // interior point qualifies, so the division never runs on zero.

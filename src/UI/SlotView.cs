@@ -1,4 +1,3 @@
-using ValHUD.Slots;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -332,6 +332,7 @@ internal class StatBar : IResourceView
         upper.Color2 = new Color(1f, 1f, 1f, 0.04f * strength);
         upper.FillStart = fillStart;
         upper.RightInset = inset;
+        _fillers.Add(upper);
 
         var low = Band("ShadeBand", 0.66f, 1f);
         // The shade grades from fully clear to an alpha of 0.45 × strength.
@@ -342,6 +343,7 @@ internal class StatBar : IResourceView
         lower.Gradient = GradientDirection.Vertical;
         lower.Color2 = new Color(0f, 0f, 0f, 0.45f * strength);
         lower.FillStart = fillStart;
+        _fillers.Add(lower);
     }
 
     // An empty layer covering a horizontal band of the body.

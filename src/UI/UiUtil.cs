@@ -126,5 +126,5 @@ internal static class UiUtil
     /// <summary>
     /// Color is a struct, so the caller's value is untouched.
     /// </summary>
-    public static Color WithAlpha(Color c, float a) { c.a = a; return c; }
+    public static Color WithAlpha(this Color c, float a) { c.a = a; return c; }
 }

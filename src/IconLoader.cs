@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+namespace ValHUD
+{
+    // PNG files from the plug-in's icons folder, as sprites. Each file is read once.
+    internal static class IconLoader
+    {
+        public static string Dir => Path.Combine(Plugin.Folder, "icons");
+
+        private static readonly Dictionary<string, Sprite> _cache = new Dictionary<string, Sprite>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The sprite for a file inside icons/, or null when it is missing or unreadable.</summary>
+        public static Sprite Get(string file, bool logMissing)
+        {
+            if (string.IsNullOrWhiteSpace(file)) return null;
+            if (_cache.TryGetValue(file, out var cached) && cached != null) return cached;
+            string path = Path.Combine(Dir, file);
+            Sprite sprite = null;
+            try
+            {
+                if (File.Exists(path))
+                {
+                    var tex = new Texture2D(2, 2, TextureFormat.RGBA32, false) { name = Path.GetFileNameWithoutExtension(file) };
+                    if (tex.LoadImage(File.ReadAllBytes(path)))
+                    {
+                        tex.filterMode = FilterMode.Bilinear;
+                        tex.wrapMode = TextureWrapMode.Clamp;
+                        sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f), 100f);
+                        sprite.name = tex.name;
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Plugin.Log.LogWarning($"ValHUD: could not read icons/{file} ({e.Message}).");
+            }
+            // A missing file is remembered too, so it is looked for and reported once.
+            if (sprite == null && logMissing && !_cache.ContainsKey(file))
+                Plugin.Log.LogWarning($"ValHUD: icons/{file} was not found; the built-in shape is used.");
+            _cache[file] = sprite;
+            return sprite;
+        }
+    }
+
+    // The player's own pictures for the forsaken powers: icons/powers/<power>.png.
+    internal static class PowerIcons
+    {
+        /// <summary>The power's name without the "(Clone)" an instantiated copy carries.</summary>
+        public static string Key(StatusEffect se) => se.name.Replace("(Clone)", "").Trim();
+
+        public static Sprite Custom(string key) => IconLoader.Get(Path.Combine("powers", key + ".png"), false);
+    }
+}
