@@ -14,7 +14,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using SysConsole = System.Console;
 
-static class Program
+static partial class Program
 {
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
     static Player _player;
@@ -105,7 +105,9 @@ static class Program
             case "dump": Dump(); break;
             case "gui": foreach (var d in GuiLog.Drawn) SysConsole.WriteLine("  " + d); break;
             case "log": SysConsole.WriteLine(rest); break;
-            default: throw new ArgumentException("unknown command " + w[0]);
+            default:
+                if (!Window(w, rest) && !Mods(w, rest)) throw new ArgumentException("unknown command " + w[0]);
+                break;
         }
     }
 
