@@ -127,10 +127,10 @@ namespace UnityEngine
             if (destroyed) return;
             var tr = transform;
             foreach (var child in tr.Children.ToList()) child.gameObject.DestroyNow();
-            foreach (var c in components.ToList()) c.DestroyNow();
+            foreach (var c in components.ToList()) if (c != tr) c.DestroyNow();
             tr.SetParent(null, false);
             Host.Forget(tr);
-            destroyed = true;
+            tr.destroyed = destroyed = true;
         }
     }
 
@@ -168,7 +168,7 @@ namespace UnityEngine
         internal override void DestroyNow()
         {
             if (destroyed) return;
-            if (this is Transform && !_go.destroyed) return; // a Transform goes with its GameObject
+            if (this is Transform) return; // a Transform goes with its GameObject
             OnRemoved();
             destroyed = true;
             _go.components.Remove(this);
