@@ -32,6 +32,7 @@ public sealed class HudFixture
     /// <summary>Back to the built-in layout, the HUD on, and a full-health player with nothing else.</summary>
     public void Reset()
     {
+        EditMode.Exit(false);
         HudConfig.Enabled.Value = true;
         HudConfig.LoadLayout(HudConfig.DefaultLayout, out _);
         Player.m_health = Player.m_maxHealth = 100f;
