@@ -57,6 +57,7 @@ namespace ValHUD
             {
                 if (_installed != null) return _installed.Value;
                 try { _installed = Chainloader.PluginInfos.ContainsKey(Guid); } catch { _installed = false; }
+                if (!_installed.Value) Plugin.Log?.LogInfo("ValHUD: SkillsReworked is not installed; no XP bar.");
                 return _installed.Value;
             }
         }

@@ -36,6 +36,7 @@ namespace ValHUD
             {
                 if (_installed != null) return _installed.Value;
                 try { _installed = Chainloader.PluginInfos.ContainsKey(Guid); } catch { _installed = false; }
+                if (!_installed.Value) Plugin.Log?.LogInfo("ValHUD: TalentTree is not installed; no Talent Effects and no talent icon.");
                 return _installed.Value;
             }
         }

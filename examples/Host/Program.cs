@@ -29,7 +29,7 @@ static partial class Program
 
         new GameObject("Menu").AddComponent<Menu>();
         _player = new GameObject("Player").AddComponent<Player>();
-        Chainloader.Start(Paths.PluginPath);
+        StartPlugins();
         new GameObject("Hud").AddComponent<Hud>();
         Host.RunFrame();
 
@@ -194,6 +194,7 @@ static partial class Program
         var cg = t.GetComponent<CanvasGroup>();
         if (cg != null) s.Append(" alpha=" + cg.alpha.ToString("0.##", Inv));
         if (g is TMP_Text text) s.Append(" text=\"" + text.text + "\"");
+        if (g is Image im && im.sprite != null) s.Append(" sprite=" + im.sprite.name);
         SysConsole.WriteLine(s);
         for (int i = 0; i < t.childCount; i++) Walk(t.GetChild(i), depth + 1);
     }

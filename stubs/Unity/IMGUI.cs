@@ -96,11 +96,13 @@ namespace UnityEngine
         private static string _click, _typed, _focusLabel;
         private static bool _focusNext, _typedUsed;
         public static bool ClickAnswered { get; private set; }
+        /// <summary>Whether a text field took the last typing.</summary>
+        public static bool TypeAnswered => _typedUsed;
 
         /// <summary>A click on the first enabled control whose text (without rich-text tags) is the label.
         /// Clicking a label's text puts the typing focus on the text field that follows it.</summary>
         public static void Click(string label) { _click = label; ClickAnswered = false; }
-        /// <summary>Text typed into the focused text field (the first one, unless a label was clicked).</summary>
+        /// <summary>Text typed into the focused text field (the first one, unless a label was clicked), on the next pass only.</summary>
         public static void Type(string text) { _typed = text; _typedUsed = false; }
 
         public static string Plain(string s) => s == null ? "" : Regex.Replace(s, "<[^>]+>", "");
@@ -111,7 +113,7 @@ namespace UnityEngine
             Drawn.Clear();
             Drawn.AddRange(_building);
             if (_click != null && !ClickAnswered) _click = null; // a click lands on one pass only
-            if (_typedUsed) _typed = null;
+            _typed = null; // typing, too, lands on one pass only
         }
 
         internal static void Add(string kind, string text)

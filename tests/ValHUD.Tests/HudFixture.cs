@@ -52,7 +52,7 @@ public class HudCollection : ICollectionFixture<HudFixture> { }
 // The example program, started as a user starts it, with its own config folder.
 public static class HostRun
 {
-    public static string Run(string configDir, string script)
+    public static string Run(string configDir, string script, params (string Name, string Value)[] environment)
     {
         string host = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../examples/Host/bin",
             new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net10.0", "Host.dll"));
@@ -61,6 +61,7 @@ public static class HostRun
             RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
         };
         psi.Environment["VALHUD_CONFIG"] = configDir;
+        foreach (var (name, value) in environment) psi.Environment[name] = value;
         using var p = Process.Start(psi);
         p.StandardInput.Write(script);
         p.StandardInput.Close();
