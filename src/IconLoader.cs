@@ -16,7 +16,8 @@ namespace ValHUD
         public static Sprite Get(string file, bool logMissing)
         {
             if (string.IsNullOrWhiteSpace(file)) return null;
-            if (_cache.TryGetValue(file, out var cached) && cached != null) return cached;
+            // A file found missing stays missing; a sprite the game destroyed is read again.
+            if (_cache.TryGetValue(file, out var cached) && (ReferenceEquals(cached, null) || cached != null)) return cached;
             string path = Path.Combine(Dir, file);
             Sprite sprite = null;
             try
@@ -38,7 +39,7 @@ namespace ValHUD
                 Plugin.Log.LogWarning($"ValHUD: could not read icons/{file} ({e.Message}).");
             }
             // A missing file is remembered too, so it is looked for and reported once.
-            if (sprite == null && logMissing && !_cache.ContainsKey(file))
+            if (sprite == null && logMissing)
                 Plugin.Log.LogWarning($"ValHUD: icons/{file} was not found; the built-in shape is used.");
             _cache[file] = sprite;
             return sprite;
