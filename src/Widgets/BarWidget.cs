@@ -19,6 +19,7 @@ namespace ValHUD.Widgets
         private IResourceView _view;
         private OrbBar _orb;
         private bool _optional;
+        private bool _snapped;
 
         public override MoveSettings Move => _move;
 
@@ -77,10 +78,13 @@ namespace ValHUD.Widgets
                 if (Root.gameObject.activeSelf != shown) Root.gameObject.SetActive(shown);
                 if (!shown) return;
             }
+            // The first reading snaps a bar's trail instead of sliding down from full.
+            if (!_snapped && _view is StatBar bar) bar.SnapTrail(current, max);
+            _snapped = true;
             _view.UpdateValue(current, max, dt);
             if (_kind != BarKind.Health) return;
 
-            if (c.ShieldPreview != null && c.ShieldPreview.Value) _view.UpdateShield(max * 0.6f, max, dt);
+            if (c.ShieldPreview != null && c.ShieldPreview.Value) _view.UpdateShield(Mathf.Round(max * 0.6f), max, dt);
             else _view.UpdateShield(0f, 0f, dt);
 
             if (c.EndurancePreview != null && c.EndurancePreview.Value) _view.UpdateEndurance(max * 0.45f, current, max, null);

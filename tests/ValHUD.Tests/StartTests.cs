@@ -27,6 +27,11 @@ public class StartTests
         Assert.Equal(1f / 3f, Fill("HealthBar/Body/Fill"), 3);
         Assert.Equal("25", Text("StaminaBar/Value"));
         Assert.Equal(Vector3.zero, Hud.instance.m_healthBarRoot.localScale); // the vanilla bar is hidden
+        _hud.Player.m_maxHealth = 200f;
+        HudConfig.Health.ShieldPreview.Value = true;
+        _hud.Frames(2);
+        Assert.Equal("120 / 200", Text("HealthBar/ShieldValue/ShieldText")); // a whole preview value
+        HudConfig.Health.ShieldPreview.Value = false;
     }
 
     [Fact]
@@ -37,10 +42,12 @@ public class StartTests
         HudConfig.Health.X.Value += 100f;
         Assert.Equal(x + 100f * HudConfig.Scale.Value, bar.position.x, 2);
 
+        _hud.Player.m_health = 40f;
         HudConfig.Health.Color.Value = Color.green;
         _hud.Frames(1);
         Assert.True(bar == null); // the old bar is gone
         Assert.Equal(Color.green, _hud.Find("HealthBar/Body/Fill").GetComponent<ShapeGraphic>().color);
+        Assert.Equal(0.4f, Fill("HealthBar/Body/Trail"), 3); // no damage trail after the rebuild
     }
 
     [Fact]
