@@ -55,12 +55,13 @@ namespace ValHUD
             }
             bool on = HudConfig.Enabled.Value;
             VanillaHud.Apply(hud, on);
-            SkillsReworkedXp.HideOriginal(hud, on && HudConfig.Xp.HideOriginal.Value);
+            SkillsReworkedXp.HideOriginal(hud, on && HudConfig.Xp.Visible.Value && HudConfig.Xp.HideOriginal.Value);
             if (!on)
             {
                 Destroy();
                 TalentBuffs.Hiding = false;
                 EditMode.Exit(true);
+                ConfigWindowRefresh.Tick();
                 return;
             }
             if (_rebuild || _container == null) Build(hud);

@@ -25,7 +25,7 @@ public class ModsTests
     public void XpBarShowsLevelXpAndPercentAndItsIconsWithUnspentPoints()
     {
         string output = Run("set 10. XP Bar/TextFormat Lv {0}  {1}/{2} XP  {3}%\nxp 5 0.4\nframes 20\ndump\n"
-            + "points 2\ntalentpoints 1\nframes 20\ndump\nstatus\n");
+            + "points 2\ntalentpoints 1\nframes 20\ndump\nstatus\nset 10. XP Bar/Visible false\nframes 2\nstatus\n");
         string before = Element(output, "XpBar", 0), after = Element(output, "XpBar", 1);
         Assert.Contains("text=\"Lv 5  140/350 XP  40%\"", before);
         Assert.Contains("fill=0.4", LineOf(before, "Fill"));
@@ -34,6 +34,7 @@ public class ModsTests
         Assert.DoesNotContain("(inactive)", LineOf(after, "IconGroup"));
         Assert.DoesNotContain("(inactive)", LineOf(after, "TalentIconGroup"));
         Assert.Contains("SkillsReworked_LevelXpBar scale=0", output);
+        Assert.Contains("SkillsReworked_LevelXpBar scale=1", output); // back while ours is hidden
     }
 
     [Fact]

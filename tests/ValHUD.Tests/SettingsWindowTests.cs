@@ -72,6 +72,8 @@ public class SettingsWindowTests
     {
         Assert.DoesNotContain("Label: Orb: Back Image", Run("window open\nlog ---\ngui\n"));
         Assert.Contains("Label: Orb: Back Image", Run("window open\nclick Orb\nlog ---\ngui\n"));
+        string off = Run("set 00. General/Enabled false\nwindow open\nset 01. Health Bar/Gradient None\nframes 2\nlog ---\ngui\n");
+        Assert.DoesNotContain("Label: Bar: End Color", off.Split("[02. Stamina Bar]")[0]); // also while the HUD is off
     }
 
     [Fact]
