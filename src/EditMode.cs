@@ -415,15 +415,15 @@ namespace ValHUD
             float x = _dragX + travel.x;
             float y = _dragY + travel.y;
 
+            // A press that never moved is still a click, and it must not move anything.
+            if (!_dragMoved)
+            {
+                return;
+            }
+
             if (SnapActive)
             {
-                // A press that never moved is still a click, and it must not move anything.
                 // The arrow keys are the way to fine tune; they are not snapped.
-                if (!_dragMoved)
-                {
-                    return;
-                }
-
                 Snap(w, ref x, ref y);
 
                 x = Mathf.Round(x * 10f) / 10f;

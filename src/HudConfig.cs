@@ -694,7 +694,8 @@ namespace ValHUD
                 string section = e.Definition.Section;
                 bool skipAtDefault = SkippedAtDefault.Contains(e.Definition.Key)
                     || section == "09. Weight" || section == "10. XP Bar" || section == "11. Talent Effects";
-                if (skipAtDefault && object.Equals(e.BoxedValue, e.DefaultValue)) continue;
+                // Compared as written: a colour read back from the file is no longer equal to its float default.
+                if (skipAtDefault && e.GetSerializedValue() == TomlTypeConverter.ConvertToString(e.DefaultValue, e.SettingType)) continue;
 
                 string line = section + "\u0001" + e.Definition.Key + "\u0001" + e.GetSerializedValue() + "\n";
                 foreach (byte b in Encoding.UTF8.GetBytes(line))

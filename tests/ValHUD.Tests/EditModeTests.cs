@@ -64,6 +64,10 @@ public class EditModeTests
         var bar = HudConfig.Health;
         float x0 = bar.X.Value, y0 = bar.Y.Value, scale = HudConfig.Scale.Value;
         Tap(KeyCode.F8);
+        Input.Press(KeyCode.LeftControl);
+        Drag(Vector2.zero);
+        Input.Release(KeyCode.LeftControl);
+        Assert.Equal(x0, bar.X.Value); // a click moves nothing
         Drag(new Vector2(33f, 47f) * scale);
         // Snapped: the bar's edges or centre land on a grid line, so the move is not the raw 33, 47.
         Assert.NotEqual(x0 + 33f, bar.X.Value, 1);

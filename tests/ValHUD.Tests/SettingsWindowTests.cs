@@ -6,9 +6,9 @@ using Xunit;
 public class SettingsWindowTests
 {
     // Runs the script in a fresh config folder; returns what was printed after its last "log ---".
-    private static string Run(string script)
+    private static string Run(string script, string dir = null)
     {
-        string output = HostRun.Run(Directory.CreateTempSubdirectory("valhud-window-").FullName, script);
+        string output = HostRun.Run(dir ?? Directory.CreateTempSubdirectory("valhud-window-").FullName, script);
         int mark = output.LastIndexOf("---", StringComparison.Ordinal);
         return mark < 0 ? output : output.Substring(mark);
     }
@@ -23,8 +23,11 @@ public class SettingsWindowTests
     [Fact]
     public void TheLayoutPanelShowsTheCurrentLayout()
     {
-        string gui = Run("window open\nlog ---\ngui\n");
+        string dir = Directory.CreateTempSubdirectory("valhud-window-").FullName;
+        Run("", dir);
+        string gui = Run("window open\nlog ---\ngui\n", dir); // the second start, nothing changed
         Assert.Contains("Label: Layout: ValHUD   built-in, read-only", gui);
+        Assert.DoesNotContain("Modified", gui);
         Assert.Contains("Button: ● ValHUD (disabled)", gui);
     }
 

@@ -72,4 +72,10 @@ namespace BepInEx.Configuration
             }
         }
     }
+
+    /// <summary>The public face of the text form: a value as the .cfg file writes it.</summary>
+    public static class TomlTypeConverter
+    {
+        public static string ConvertToString(object value, Type valueType) => ValueText.ToText(value, valueType);
+    }
 }
