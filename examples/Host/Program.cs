@@ -103,7 +103,10 @@ static partial class Program
             case "open": Blocker(w[1], true); break;
             case "close": Blocker(w[1], false); break;
             case "dump": Dump(); break;
-            case "gui": foreach (var d in GuiLog.Drawn) SysConsole.WriteLine("  " + d); break;
+            case "gui":
+                foreach (var d in GuiLog.Drawn) SysConsole.WriteLine("  " + d);
+                foreach (var u in Application.OpenedUrls) SysConsole.WriteLine("  opened: " + u);
+                break;
             case "log": SysConsole.WriteLine(rest); break;
             default:
                 if (!Window(w, rest) && !Mods(w, rest)) throw new ArgumentException("unknown command " + w[0]);

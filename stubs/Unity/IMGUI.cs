@@ -93,14 +93,15 @@ namespace UnityEngine
     {
         public static readonly List<string> Drawn = new List<string>();
         private static readonly List<string> _building = new List<string>();
-        private static string _click, _typed, _focusLabel;
-        private static bool _focusNext, _typedUsed;
+        private static string _click, _typed, _focusLabel, _focusBefore;
+        private static bool _focusNext, _typedUsed, _labelTook;
         public static bool ClickAnswered { get; private set; }
         /// <summary>Whether a text field took the last typing.</summary>
         public static bool TypeAnswered => _typedUsed;
 
         /// <summary>A click on the first enabled control whose text (without rich-text tags) is the label.
-        /// Clicking a label's text puts the typing focus on the text field that follows it.</summary>
+        /// Clicking a label's text puts the typing focus on the text field that follows it; a label takes
+        /// the click only where no enabled button or toggle with that text is drawn in the same pass.</summary>
         public static void Click(string label) { _click = label; ClickAnswered = false; }
         /// <summary>Text typed into the focused text field (the first one, unless a label was clicked), on the next pass only.</summary>
         public static void Type(string text) { _typed = text; _typedUsed = false; }
@@ -112,6 +113,7 @@ namespace UnityEngine
         {
             Drawn.Clear();
             Drawn.AddRange(_building);
+            if (_labelTook) { ClickAnswered = true; _click = null; _labelTook = false; }
             if (_click != null && !ClickAnswered) _click = null; // a click lands on one pass only
             _typed = null; // typing, too, lands on one pass only
         }
@@ -128,15 +130,16 @@ namespace UnityEngine
             if (Plain(text).Trim() != _click.Trim()) return false;
             ClickAnswered = true;
             _click = null;
+            if (_labelTook) { _labelTook = false; _focusLabel = _focusBefore; } // the control wins over the label
             return true;
         }
 
         internal static void SawLabel(string text)
         {
-            if (_click != null && !ClickAnswered && Plain(text).Trim() == _click.Trim())
+            if (_click != null && !ClickAnswered && !_labelTook && Plain(text).Trim() == _click.Trim())
             {
-                ClickAnswered = true;
-                _click = null;
+                _labelTook = true; // taken at the end of the pass, unless a control of that text takes it first
+                _focusBefore = _focusLabel;
                 _focusLabel = Plain(text).Trim();
                 _focusNext = true;
             }

@@ -34,9 +34,11 @@ public class SettingsWindowTests
     [Fact]
     public void LoadingTheOtherBuiltInLayoutChangesTheColours()
     {
-        string dump = Run("window open\nclick ValHUD Green\nlog ---\ndump\n");
+        string dump = Run("window open\nclick ValHUD Green\nlog ---\ndump\nclick ValHUD\nclick Open layouts folder\nget 01. Health Bar/Color\ngui\n");
         Assert.Contains("Label: Layout: ValHUD Green", dump);
         Assert.Matches(@"Fill pos=\S+ size=\S+ color=2E7D32FF", dump); // the health bar's green
+        Assert.Contains("[01. Health Bar] Color = 7B1F16FF", dump); // the layout button, not the plug-in's name label
+        Assert.Matches(@"opened: file:///\S+/ValHUD/layouts\n", dump);
     }
 
     [Fact]
