@@ -16,6 +16,7 @@ namespace ValHUD
         public static Sprite Get(string file, bool logMissing)
         {
             if (string.IsNullOrWhiteSpace(file)) return null;
+            if (!file.EndsWith(".png", StringComparison.OrdinalIgnoreCase)) file += ".png";
             // A file found missing stays missing; a sprite the game destroyed is read again.
             if (_cache.TryGetValue(file, out var cached) && (ReferenceEquals(cached, null) || cached != null)) return cached;
             string path = Path.Combine(Dir, file);
@@ -52,6 +53,15 @@ namespace ValHUD
         /// <summary>The power's name without the "(Clone)" an instantiated copy carries.</summary>
         public static string Key(StatusEffect se) => se.name.Replace("(Clone)", "").Trim();
 
-        public static Sprite Custom(string key) => IconLoader.Get(Path.Combine("powers", key + ".png"), false);
+        private static readonly HashSet<string> _logged = new HashSet<string>();
+
+        public static Sprite Custom(string key)
+        {
+            var sprite = IconLoader.Get(Path.Combine("powers", key + ".png"), false);
+            // The first look-up of a power names the file it looks for.
+            if (_logged.Add(key))
+                Plugin.Log.LogInfo($"ValHUD: the power {key} looks for icons/powers/{key}.png: " + (sprite != null ? "found." : "not found, the game's icon is used."));
+            return sprite;
+        }
     }
 }

@@ -131,5 +131,9 @@ public class DrawingTests
         var icon = root.Find("IconGroup/Icon");
         Assert.Equal(ShapeKind.Plus, icon.GetComponent<ShapeGraphic>().Kind);
         Assert.Null(icon.GetComponent<Image>());
+        HudConfig.Health.IconFile.Value = "first-aid"; // ".png can be left out"
+        root = NewRoot();
+        new StatBar(root, HudConfig.Resolve().Health, ShapeKind.Plus);
+        Assert.Equal("first-aid", root.Find("IconGroup/Icon").GetComponent<Image>().sprite.name);
     }
 }

@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using BepInEx.Logging;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -26,6 +29,7 @@ public class StartTests
         Assert.Equal("40", Text("HealthBar/Value"));
         Assert.Equal(1f / 3f, Fill("HealthBar/Body/Fill"), 3);
         Assert.Equal("25", Text("StaminaBar/Value"));
+        Assert.Equal("RussoOne-Regular", _hud.Find("HealthBar/Value").GetComponent<TMP_Text>().font.name); // the shipped numbers font
         Assert.Equal(Vector3.zero, Hud.instance.m_healthBarRoot.localScale); // the vanilla bar is hidden
         _hud.Player.m_maxHealth = 200f;
         HudConfig.Health.ShieldPreview.Value = true;
@@ -114,12 +118,17 @@ public class StartTests
         Localization.instance.m_translations["se_eikthyr"] = "Eikthyr";
         _hud.Player.m_guardianSE = new StatusEffect { name = "GP_Eikthyr", m_name = "$se_eikthyr", m_icon = IconLoader.Get("tree.png", false) };
         _hud.Player.m_guardianPowerCooldown = 3.5f;
+        var log = new List<string>();
+        Action<LogLevel, string, string> hook = (_, _, text) => log.Add(text);
+        ManualLogSource.Logged += hook;
         _hud.Frames(1);
         var icon = _hud.Find("ForsakenPower/Slot/Icon").GetComponent<Image>();
         Assert.Equal("4", Text("ForsakenPower/Slot/Label"));
         Assert.Equal(0.35f, icon.color.a, 3);
         Assert.Equal("EIKTHYR", Text("ForsakenPower/Slot/Name"));
         _hud.Frames(240);
+        ManualLogSource.Logged -= hook;
+        Assert.Single(log, l => l.Contains("icons/powers/GP_Eikthyr.png: not found")); // said once
         Assert.Equal("", Text("ForsakenPower/Slot/Label"));
         Assert.Equal(1f, icon.color.a);
     }
