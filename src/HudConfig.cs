@@ -695,9 +695,10 @@ namespace ValHUD
                 bool skipAtDefault = SkippedAtDefault.Contains(e.Definition.Key)
                     || section == "09. Weight" || section == "10. XP Bar" || section == "11. Talent Effects";
                 // Compared as written: a colour read back from the file is no longer equal to its float default.
-                if (skipAtDefault && e.GetSerializedValue() == TomlTypeConverter.ConvertToString(e.DefaultValue, e.SettingType)) continue;
+                string value = e.GetSerializedValue();
+                if (skipAtDefault && value == TomlTypeConverter.ConvertToString(e.DefaultValue, e.SettingType)) continue;
 
-                string line = section + "\u0001" + e.Definition.Key + "\u0001" + e.GetSerializedValue() + "\n";
+                string line = section + "\u0001" + e.Definition.Key + "\u0001" + value + "\n";
                 foreach (byte b in Encoding.UTF8.GetBytes(line))
                 {
                     hash ^= b;
