@@ -107,10 +107,12 @@ public class ShapeGraphic : MaskableGraphic
                         // The ramp lives inside the fill, at an end of it.
                         float l = _rect.xMin + StartInset(), r = BarRightX(),
                               split = l + (r - l) * (_rampAtStart ? _ramp : 1f - _ramp);
-                        BarBand(vh, float.NegativeInfinity, split, false, false);
+                        // The fill floor clamps the start as below, a fraction of the full length.
+                        float floorX = _floor > 0f ? l + (_rect.xMax - l) * _floor : float.NegativeInfinity;
+                        BarBand(vh, floorX, split, true, false);
                         // Only the fill's far edge follows the front profile here; the split line
                         // stays straight.
-                        BarBand(vh, split, r, false, true);
+                        BarBand(vh, Mathf.Max(split, floorX), r, false, true);
                     }
                     else
                     {

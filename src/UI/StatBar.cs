@@ -25,7 +25,7 @@ internal class StatBar : IResourceView
 
     private readonly TextMeshProUGUI _value;                                    // the value readout
     private readonly ValueLabel _label;
-    private readonly RectTransform _icon;                                     // null if none
+    private readonly RectTransform _icon;                                     // built even when hidden
     private readonly ShieldLabel _shieldLabel;
 
     private readonly TrailFollower _trailValue = new();

@@ -86,6 +86,15 @@ public class DrawingTests
             Assert.True(g.MeshVertices.Count >= 3, kind + " drew nothing");
             Assert.All(g.MeshVertices, v => Assert.True(Mathf.Abs(v.position.x) <= 40.01f && Mathf.Abs(v.position.y) <= 20.01f, kind + " left its rect"));
         }
+        // A fill floor keeps the start below it empty, also with a gradient ramp inside the fill.
+        var bar = UiUtil.Shape("Floor", NewRoot(), ShapeKind.Bar, Vector2.zero, new Vector2(80, 40), Color.white);
+        bar.FillFloor = 0.75f;
+        bar.Gradient = GradientDirection.Horizontal;
+        bar.GradientFollowsFill = true;
+        bar.GradientRamp = 0.5f;
+        bar.Rebuild();
+        Assert.NotEmpty(bar.MeshVertices);
+        Assert.All(bar.MeshVertices, v => Assert.True(v.position.x >= 19.99f, "drawn below the floor at " + v.position.x));
     }
 
     [Fact]
