@@ -102,13 +102,21 @@ public class ShapeGraphic : MaskableGraphic
                 // bands.
                 if (_kind == ShapeKind.Bar && _inset <= 0f)
                 {
+                    // An infinite bound means no clamp, and AddCrossings adds no breakpoints
+                    // for it.
+                    float floorX = float.NegativeInfinity;
+                    if (_floor > 0f)
+                    {
+                        float l = _rect.xMin + StartInset();
+                        // This is a fraction of the full length up to xMax, not of the current
+                        // fill. Example: l=10, xMax=110, floor 0.2 gives floorX=30.
+                        floorX = l + (_rect.xMax - l) * _floor;
+                    }
                     if (_gradFollowsFill && _gradient == GradientDirection.Horizontal && _ramp < 0.999f)
                     {
                         // The ramp lives inside the fill, at an end of it.
                         float l = _rect.xMin + StartInset(), r = BarRightX(),
                               split = l + (r - l) * (_rampAtStart ? _ramp : 1f - _ramp);
-                        // The fill floor clamps the start as below, a fraction of the full length.
-                        float floorX = _floor > 0f ? l + (_rect.xMax - l) * _floor : float.NegativeInfinity;
                         BarBand(vh, floorX, split, true, false);
                         // Only the fill's far edge follows the front profile here; the split line
                         // stays straight.
@@ -116,16 +124,6 @@ public class ShapeGraphic : MaskableGraphic
                     }
                     else
                     {
-                        // An infinite bound means no clamp, and AddCrossings adds no breakpoints
-                        // for it.
-                        float floorX = float.NegativeInfinity;
-                        if (_floor > 0f)
-                        {
-                            float l = _rect.xMin + StartInset();
-                            // This is a fraction of the full length up to xMax, not of the current
-                            // fill. Example: l=10, xMax=110, floor 0.2 gives floorX=30.
-                            floorX = l + (_rect.xMax - l) * _floor;
-                        }
                         BarBand(vh, floorX, BarRightX(), true, true);
                     }
                     return;
