@@ -1,112 +1,35 @@
-namespace ValHUD
-{
-    public enum BarEnd
-    {
-        /// <summary>
-        /// Flat gives straight ends. Each other value slants or points the end by the given slant.
-        /// </summary>
-        Flat = 0,
-        Forward = 1,
-        Backward = 2,
-        Notch = 3,
-        Point = 4,
-    }
+namespace ValHUD;
 
-    public enum BarOrientation
-    {
-        Horizontal = 0,
-        Vertical = 1,
-    }
+public enum HudAnchor { BottomLeft, TopLeft, BottomRight, TopRight, BottomCenter, TopCenter, Center, CenterLeft, CenterRight }
+public enum HudPreset { Custom, Defaults }
+public enum BarOrientation { Horizontal, Vertical }
+public enum SlotShape { Diamond, Square, Circle }
+/// <summary>The directions a shield label can grow from, relative to its bar.</summary>
+public enum ShieldLabelAttach { Auto, Left, Right, Top, Bottom, Center }
+public enum BarPoint { Left, Center, Right, Top, Bottom }
+public enum FillDirection { Normal, Reversed }
+public enum BarStyle { Bar, Orb }
+public enum TextAlign { Left, Center, Right }
 
-    /// <summary>
-    /// Attach points on a bar. PivotFor uses only the end values: Left, Right, Top and Bottom.
-    /// </summary>
-    public enum BarPoint
-    {
-        Left = 0,
-        Center = 1,
-        Right = 2,
-        Top = 3,
-        Bottom = 4,
-    }
+/// <summary>
+/// StatBar uses Horizontal for the shield and endurance layers and Vertical for the shine and
+/// shade.
+/// </summary>
+public enum GradientDirection { None, Horizontal, Vertical }
 
-    public enum BarStyle
-    {
-        Bar = 0,
-        Orb = 1,
-    }
+public enum BlinkSpeed { Vanilla, TwiceVanilla, ThreeTimesVanilla }
 
-    public enum BlinkSpeed
-    {
-        Vanilla = 0,
-        TwiceVanilla = 1,
-        ThreeTimesVanilla = 2,
-    }
+public enum GlowAround { Slot, Icon }
 
-    public enum EdibleStyle
-    {
-        None = 0,
-        Dim = 1,
-        Blink = 2,
-    }
+/// <summary>How edible food icons signal they cannot be eaten.</summary>
+public enum EdibleStyle { None, Dim, Blink }
 
-    public enum FillDirection
-    {
-        Normal = 0,
-        Reversed = 1,
-    }
+public enum WeightTextSide { Right, Left, Top, Bottom }
 
-    public enum GlowAround
-    {
-        Slot = 0,
-        Icon = 1,
-    }
+/// <summary>
+/// Flat is also the fallback in StatBar's edge builders, and Front never gives a layer a leading
+/// edge of this shape.
+/// </summary>
+public enum BarEnd { Flat, Forward, Backward, Notch, Point }
 
-    public enum GradientDirection
-    {
-        None = 0,
-        Horizontal = 1,
-        Vertical = 2,
-    }
-
-    public enum HudAnchor
-    {
-        BottomLeft = 0,
-        TopLeft = 1,
-        BottomRight = 2,
-        TopRight = 3,
-        BottomCenter = 4,
-        TopCenter = 5,
-        Center = 6,
-    }
-
-    public enum HudPreset
-    {
-        Custom = 0,
-        Defaults = 1,
-    }
-
-    /// <summary>
-    /// The result of loading a stored file: present and readable, absent, or unreadable.
-    /// </summary>
-    internal enum LoadStatus
-    {
-        Ok = 0,
-        Missing = 1,
-        Corrupt = 2,
-    }
-
-    public enum SlotShape
-    {
-        Diamond = 0,
-        Square = 1,
-        Circle = 2,
-    }
-
-    public enum TextAlign
-    {
-        Left = 0,
-        Center = 1,
-        Right = 2,
-    }
-}
+internal enum LoadStatus { Ok, Missing, Corrupt }
