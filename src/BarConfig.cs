@@ -280,7 +280,7 @@ namespace ValHUD
             // Unlike most defaults, this one is a fixed literal rather than a value from d, so
             // every bar starts with the same rule. The same goes for Visible, ShowValue, ShowIcon,
             // ValueFormat and Bar: Grow With Max.
-            DivisionRuleText = B("DivisionRule", "100:10, 200:20, 25",
+            DivisionRuleText = B("DivisionRule", DivisionRule.DefaultText,
                 "How far apart the marks are, depending on the bar's max value. Format: limit:step pairs, then one step for anything above. " +
                 "Example \"100:10, 200:20, 25\": max up to 100 = a mark every 10, up to 200 = every 20, above 200 = every 25. " +
                 "The order of the pairs does not matter. A rule that can't be read falls back to the default (the log says so). Bar style only.");
@@ -297,7 +297,7 @@ namespace ValHUD
             ValueFontSize = F("ValueFontSize", d.ValueFontSize, 6f, 96f,
                 "Size of the number. The font is General > Numbers: Font.");
             // The shield's number (ShieldValueColor) starts from this same d.Text.Color.
-            ValueColor = B<Color>("ValueColor", d.Text.Color,
+            ValueColor = B("ValueColor", d.Text.Color,
                 "Color of the number.");
 
             ValueAttach = B("ValueAttach", d.ValueAttach,
@@ -406,23 +406,23 @@ namespace ValHUD
                 // Only Text is taken from d. Format, font size, attach point, offsets, spacing and
                 // the whole icon look start from a fresh ShieldLabelSpec, so changing d does not
                 // move those defaults.
-                ShieldLabelSpec d2 = new ShieldLabelSpec { Text = d.Text };
-                ShieldValueShow = B("ShieldValueShow", d2.ShowText,
+                ShieldLabelSpec shieldDefaults = new ShieldLabelSpec { Text = d.Text };
+                ShieldValueShow = B("ShieldValueShow", shieldDefaults.ShowText,
                     "Shows the shield's number next to its icon, outside the bar or orb (Shield Value: Attach To says where). Only while you have a shield, or with Shield: Preview. Shield Icon: Show turns the icon on or off.");
-                ShieldValueFormat = B("ShieldValueFormat", d2.Format,
+                ShieldValueFormat = B("ShieldValueFormat", shieldDefaults.Format,
                     "What the shield's number says: {0} = shield left, {1} = its max. Examples: \"{0}\" shows 35, \"{0} / {1}\" shows 35 / 70. Any other text is shown as written.");
-                ShieldValueFontSize = F("ShieldValueFontSize", d2.FontSize, 6f, 96f,
+                ShieldValueFontSize = F("ShieldValueFontSize", shieldDefaults.FontSize, 6f, 96f,
                     "Size of the shield's number. The font is General > Numbers: Font.");
-                ShieldValueColor = B<Color>("ShieldValueColor", d.Text.Color,
+                ShieldValueColor = B("ShieldValueColor", d.Text.Color,
                     "Color of the shield's number.");
-                ShieldValueAttach = B("ShieldValueAttach", d2.Attach,
+                ShieldValueAttach = B("ShieldValueAttach", shieldDefaults.Attach,
                     "Where the shield's icon and number sit, just outside the element: Auto = above an orb (and above its frame), past the far end of a bar (the end its fill grows toward). Left, Right, Top or Bottom = outside that side, as seen on screen; Center = on top of it. " +
                     "Shield Value: X and Shield Value: Y then fine-tune it.");
-                ShieldValueX = F("ShieldValueX", d2.X, -2000f, 2000f,
+                ShieldValueX = F("ShieldValueX", shieldDefaults.X, -2000f, 2000f,
                     "Moves the shield's icon and number sideways from their place (positive = right).");
-                ShieldValueY = F("ShieldValueY", d2.Y, -2000f, 2000f,
+                ShieldValueY = F("ShieldValueY", shieldDefaults.Y, -2000f, 2000f,
                     "Moves the shield's icon and number up or down from their place (positive = up).");
-                ShieldValueSpacing = F("ShieldValueSpacing", d2.Spacing, 0f, 50f,
+                ShieldValueSpacing = F("ShieldValueSpacing", shieldDefaults.Spacing, 0f, 50f,
                     "Gap between the shield's icon and its number.");
                 ShieldTextOutlineWidth = F("ShieldTextOutlineWidth", d.Text.OutlineWidth, 0f, 1f,
                     "Dark outline around the shield's number. 0 = none, 0.2 = thin, 0.5 = thick.");
@@ -439,35 +439,35 @@ namespace ValHUD
 
                 // The shield icon's defaults come from that fresh ShieldLabelSpec, not from the
                 // bar's own icon settings in d.
-                IconLook d3 = d2.Icon;
-                ShieldIconShow = B("ShieldIconShow", d3.Show,
+                IconLook shieldIconDefaults = shieldDefaults.Icon;
+                ShieldIconShow = B("ShieldIconShow", shieldIconDefaults.Show,
                     "Shows the shield's icon next to its number.");
-                ShieldIconFile = B("ShieldIconFile", d3.File,
+                ShieldIconFile = B("ShieldIconFile", shieldIconDefaults.File,
                     "A PNG in plugins/ValHUD/icons for the shield's icon (default shield-star.png). " +
                     "Draw it white on a transparent background: Shield Icon: Color tints it. A missing file falls back to a small diamond (the log says so).");
-                ShieldIconSize = F("ShieldIconSize", d3.Size, 2f, 200f,
+                ShieldIconSize = F("ShieldIconSize", shieldIconDefaults.Size, 2f, 200f,
                     "Size of the shield's icon.");
-                ShieldIconColor = B("ShieldIconColor", d3.Color,
+                ShieldIconColor = B("ShieldIconColor", shieldIconDefaults.Color,
                     "Color the shield's icon is tinted with. White keeps a PNG's own colors.");
-                ShieldIconOutlineWidth = F("ShieldIconOutlineWidth", d3.OutlineWidth, 0f, 10f,
+                ShieldIconOutlineWidth = F("ShieldIconOutlineWidth", shieldIconDefaults.OutlineWidth, 0f, 10f,
                     "A solid line around the shield icon's own shape. 0 = none.");
-                ShieldIconOutlineColor = B("ShieldIconOutlineColor", d3.OutlineColor,
+                ShieldIconOutlineColor = B("ShieldIconOutlineColor", shieldIconDefaults.OutlineColor,
                     "Color of the shield icon's outline.");
-                ShieldIconShadow = B("ShieldIconShadow", d3.Shadow,
+                ShieldIconShadow = B("ShieldIconShadow", shieldIconDefaults.Shadow,
                     "Drop shadow under the shield's icon.");
-                ShieldIconShadowColor = B("ShieldIconShadowColor", d3.ShadowColor,
+                ShieldIconShadowColor = B("ShieldIconShadowColor", shieldIconDefaults.ShadowColor,
                     "Color of the shield icon's drop shadow.");
-                ShieldIconShadowOffsetX = F("ShieldIconShadowOffsetX", d3.ShadowOffset.x, -20f, 20f,
+                ShieldIconShadowOffsetX = F("ShieldIconShadowOffsetX", shieldIconDefaults.ShadowOffset.x, -20f, 20f,
                     "How far the shield icon's shadow falls sideways (positive = right).");
-                ShieldIconShadowOffsetY = F("ShieldIconShadowOffsetY", d3.ShadowOffset.y, -20f, 20f,
+                ShieldIconShadowOffsetY = F("ShieldIconShadowOffsetY", shieldIconDefaults.ShadowOffset.y, -20f, 20f,
                     "How far the shield icon's shadow falls up or down (negative = down).");
-                ShieldIconGlow = B("ShieldIconGlow", d3.Glow,
+                ShieldIconGlow = B("ShieldIconGlow", shieldIconDefaults.Glow,
                     "A soft glow around the shield icon's own shape.");
-                ShieldIconGlowColor = B("ShieldIconGlowColor", d3.GlowColor,
+                ShieldIconGlowColor = B("ShieldIconGlowColor", shieldIconDefaults.GlowColor,
                     "Color of the shield icon's glow; its alpha (the last two digits) is how strong it is.");
-                ShieldIconGlowSize = F("ShieldIconGlowSize", d3.GlowSize, 1f, 40f,
+                ShieldIconGlowSize = F("ShieldIconGlowSize", shieldIconDefaults.GlowSize, 1f, 40f,
                     "How far the shield icon's glow spreads.");
-                ShieldIconGlowIntensity = F("ShieldIconGlowIntensity", d3.GlowIntensity, 0f, 3f,
+                ShieldIconGlowIntensity = F("ShieldIconGlowIntensity", shieldIconDefaults.GlowIntensity, 0f, 3f,
                     "How the shield icon's glow fades: 1 = soft; up to 3 = brighter; below 1 = fainter.");
             }
 

@@ -9,7 +9,7 @@ namespace ValHUD
     // number as the fall-back.
     internal class DivisionRule
     {
-        public static readonly DivisionRule Default = Parse("100:10, 200:20, 25");
+        public static readonly DivisionRule Default = Parse(DefaultText);
         public const string DefaultText = "100:10, 200:20, 25";
         private readonly List<float> _limits = new List<float>();
         private readonly List<float> _steps = new List<float>();

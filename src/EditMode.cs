@@ -902,12 +902,12 @@ namespace ValHUD
                 {
                     // The configuration manager is looked for first; any other plugin with a
                     // DisplayingWindow property is the fallback.
-                    foreach (bool mine in new[] { true, false })
+                    foreach (bool configManagerOnly in new[] { true, false })
                     {
                         foreach (PluginInfo info in Chainloader.PluginInfos.Values)
                         {
                             object instance = info.Instance;
-                            if (mine && (info.Metadata?.GUID ?? "").IndexOf("ConfigurationManager",
+                            if (configManagerOnly && (info.Metadata?.GUID ?? "").IndexOf("ConfigurationManager",
                                 StringComparison.OrdinalIgnoreCase) < 0)
                             {
                                 continue;

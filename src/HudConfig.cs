@@ -287,7 +287,7 @@ namespace ValHUD
 
         static void BindPowerGlows(ConfigFile cfg)
         {
-            var palette = new[]
+            var powers = new[]
             {
                 // power key, display name, glow colour, then the glow's default numbers and its second colour
                 ("GP_Eikthyr", "Eikthyr", "00BEFFFF", 10f, 0.5f, 0.1f, "000000FF"),
@@ -298,13 +298,13 @@ namespace ValHUD
                 ("GP_Queen", "The Queen", "8A7232FF", 10f, 0.5f, 0.5f, "000000FF"),
                 ("GP_Fader", "Fader", "009800FF", 10f, 0.5f, 0.5f, "000000FF")
             };
-            for (int i = 0; i < palette.Length; i++)
+            for (int i = 0; i < powers.Length; i++)
             {
-                ColorUtility.TryParseHtmlString("#" + palette[i].Item3, out Color a);
-                ColorUtility.TryParseHtmlString("#" + palette[i].Item7, out Color b);
-                string prefix = $"05.{(char)('a' + i)} Glow - {palette[i].Item2}";
-                PowerGlows[palette[i].Item1] = Register(new PowerGlowConfig(cfg, prefix, palette[i].Item1,
-                    palette[i].Item2, a, palette[i].Item4, palette[i].Item5, palette[i].Item6, b));
+                ColorUtility.TryParseHtmlString("#" + powers[i].Item3, out Color tint);
+                ColorUtility.TryParseHtmlString("#" + powers[i].Item7, out Color outlineColor);
+                string section = $"05.{(char)('a' + i)} Glow - {powers[i].Item2}";
+                PowerGlows[powers[i].Item1] = Register(new PowerGlowConfig(cfg, section, powers[i].Item1,
+                    powers[i].Item2, tint, powers[i].Item4, powers[i].Item5, powers[i].Item6, outlineColor));
             }
         }
 
@@ -693,7 +693,7 @@ namespace ValHUD
             {
                 string section = e.Definition.Section;
                 bool skipAtDefault = SkippedAtDefault.Contains(e.Definition.Key)
-                    || section == "09. Weight" || section == "10. XP Bar" || section == "11. Talent Effects";
+                    || section == WeightConfig.SectionName || section == XpBarConfig.SectionName || section == TalentEffectsConfig.SectionName;
                 // Compared as written: a colour read back from the file is no longer equal to its float default.
                 string value = e.GetSerializedValue();
                 if (skipAtDefault && value == TomlTypeConverter.ConvertToString(e.DefaultValue, e.SettingType)) continue;

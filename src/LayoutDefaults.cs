@@ -46,10 +46,10 @@ namespace ValHUD
         /// </summary>
         public static void PlaceBarContent(BarSpec s)
         {
-            float value = s.ValueFontSize;
+            float font = s.ValueFontSize;
             // Gap between the fill end and the icon, never under 4; font 22 gives 6.6.
-            float inside = Mathf.Max(4f, value * 0.3f);
-            float tile = s.IconSize;
+            float gap = Mathf.Max(4f, font * 0.3f);
+            float icon = s.IconSize;
             // Icon and value both hang off the fill end: Top or Right, or Bottom or Left when
             // reversed. The outward sign flips the offsets to match.
             s.ValueAttach = s.IconAttach =
@@ -58,20 +58,20 @@ namespace ValHUD
             if (s.Vertical)
             {
                 s.IconX = 0f;
-                s.IconY = outward * (inside + tile * 0.5f);
+                s.IconY = outward * (gap + icon * 0.5f);
                 s.ValueX = 0f;
                 // At font 22 with a 15.4 icon, the value sits 6.6 + 15.4 + 17.6 = 39.6 out,
                 // clearing the icon by 0.8 of the font.
-                s.ValueY = outward * (inside + tile + value * 0.25f + value * 0.55f);
+                s.ValueY = outward * (gap + icon + font * 0.25f + font * 0.55f);
                 s.ValueAlign = TextAlign.Center;
             }
             else
             {
                 // At font 22, the icon center sits 6.6 + 7.7 = 14.3 out, and the value starts at
                 // 6.6 + 15.4 + 6.6 = 28.6.
-                s.IconX = outward * (inside + tile * 0.5f);
+                s.IconX = outward * (gap + icon * 0.5f);
                 s.IconY = 0f;
-                s.ValueX = outward * (inside + tile + value * 0.3f);
+                s.ValueX = outward * (gap + icon + font * 0.3f);
                 s.ValueY = 0f;
                 // The alignment follows the side, so the text grows away from the bar.
                 s.ValueAlign = s.Reversed ? TextAlign.Right : TextAlign.Left;

@@ -52,7 +52,7 @@ internal class SlotConfig : ElementConfig
     {
         _guardian = isGuardian;
         var noun = isGuardian ? "power" : "food";
-        var timerKey = isGuardian ? "cooldown" : "timer"; // what the descriptions call the counter
+        var timerWord = isGuardian ? "cooldown" : "timer"; // what the descriptions call the counter
         var timer = isGuardian ? "Cooldown" : "Timer";    // and its label in the settings window
         var text = isGuardian ? "Text" : "Timer";         // what the counter as a whole is called, for its own settings
         Visible = B("Visible", true, "Shows this " + noun + " slot.");
@@ -89,11 +89,11 @@ internal class SlotConfig : ElementConfig
                 " power, the log says which name it looks for. The same picture is used for the power's icon in the game's status" +
                 " list (where Rested, Wet... are) while the power is active.");
         // The text color is bound here rather than by BindText; Resolve hands it to ResolveText.
-        TextColor = B("TextColor", d.Text.Color, "Color of this slot's texts (the " + timerKey +
+        TextColor = B("TextColor", d.Text.Color, "Color of this slot's texts (the " + timerWord +
             (isGuardian ? " and the name)." : ")."));
-        LabelFontSize = F("LabelFontSize", d.LabelFontSize, 4f, 120f, "Size of the " + timerKey + ". The font is General > Numbers: Font.");
-        LabelX = F("LabelX", d.LabelX, -1000f, 1000f, "Moves the " + timerKey + " sideways from the slot's center (positive = right).");
-        LabelY = F("LabelY", d.LabelY, -1000f, 1000f, "Moves the " + timerKey + " up or down from the slot's center (positive = up).");
+        LabelFontSize = F("LabelFontSize", d.LabelFontSize, 4f, 120f, "Size of the " + timerWord + ". The font is General > Numbers: Font.");
+        LabelX = F("LabelX", d.LabelX, -1000f, 1000f, "Moves the " + timerWord + " sideways from the slot's center (positive = right).");
+        LabelY = F("LabelY", d.LabelY, -1000f, 1000f, "Moves the " + timerWord + " up or down from the slot's center (positive = up).");
         if (isGuardian)
         {
             ShowName = B("ShowName", d.ShowName, "Shows the power's name, in the game's language.");

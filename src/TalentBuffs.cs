@@ -32,7 +32,7 @@ namespace ValHUD
                 _resolved = true;
                 try
                 {
-                    if (Chainloader.PluginInfos.TryGetValue("PrileVio.TalentTree", out var info) && info?.Instance != null)
+                    if (Chainloader.PluginInfos.TryGetValue(TalentTreePoints.Guid, out var info) && info?.Instance != null)
                         _asm = info.Instance.GetType().Assembly;
                 }
                 catch { _asm = null; }

@@ -163,7 +163,7 @@ namespace ValHUD
       // and size 20. They match what ResetTalentIconPlacement gives only while TalentIconAttach
       // (Left) and TalentIconSize (20) keep those same defaults below, so change all three
       // together.
-      var T = XpDefaults.TalentOffset(BarPoint.Left, 20, D.IconAttach, D.IconSize, D.ShowIcon, D.ValueFontSize);
+      var talentOffset = XpDefaults.TalentOffset(BarPoint.Left, 20, D.IconAttach, D.IconSize, D.ShowIcon, D.ValueFontSize);
       // The talent keys start with "TalentIcon" while the fields start with "Talent". The key
       // strings, not the field names, are what the config file stores.
       TalentShow = B("TalentIconShow", true, "Shows a second icon, a tree, while you have unspent talent points of the mod TalentTree. It pulses until you spend them. It has no number: your points are shown in TalentTree's own windows. Nothing is shown if TalentTree is not installed.");
@@ -174,8 +174,8 @@ namespace ValHUD
       TalentSize = F("TalentIconSize", 20, 2, 200, "Size of the talent icon.");
       TalentColor = B("TalentIconColor", new Color(0.55f, 0.90f, 0.45f, 1f), "Color the talent icon is tinted with. White keeps a PNG's own colors.");
       TalentAttach = B("TalentIconAttach", BarPoint.Left, "Which point of the bar the talent icon is placed from, as seen on screen: Left, Right, Top or Bottom = the middle of that side; Center = inside the bar. Picking one puts the icon just outside that side (past the level-up arrow when they share a side); Talent Icon: X and Y then fine-tune it.");
-      TalentOffsetX = F("TalentIconOffsetX", T.x, -2000, 2000, "Moves the talent icon sideways from its Talent Icon: Attach To point (positive = right).");
-      TalentOffsetY = F("TalentIconOffsetY", T.y, -2000, 2000, "Moves the talent icon up or down from its Talent Icon: Attach To point (positive = up).");
+      TalentOffsetX = F("TalentIconOffsetX", talentOffset.x, -2000, 2000, "Moves the talent icon sideways from its Talent Icon: Attach To point (positive = right).");
+      TalentOffsetY = F("TalentIconOffsetY", talentOffset.y, -2000, 2000, "Moves the talent icon up or down from its Talent Icon: Attach To point (positive = up).");
       TalentOutlineWidth = F("TalentIconOutlineWidth", 0, 0, 10, "A solid line around the talent icon's own shape. 0 = none.");
       TalentOutlineColor = B("TalentIconOutlineColor", D.IconOutlineColor, "Color of the talent icon's outline.");
       TalentGlow = B("TalentIconGlow", true, "A soft glow around the talent icon's own shape.");
@@ -384,9 +384,9 @@ namespace ValHUD
     public void ResetIconPlacement()
     {
       // This is the same gap as the text step, so it follows TextFontSize, not IconSize.
-      float outline = Mathf.Max(4f, TextFontSize.Value * 0.3f);
+      float gap = Mathf.Max(4f, TextFontSize.Value * 0.3f);
       // With font 20 and icon 24 this gives 6 + 12 = 18.
-      float step = outline + IconSize.Value * 0.5f;
+      float step = gap + IconSize.Value * 0.5f;
       var dir = XpDefaults.Outward(IconAttach.Value);
       IconOffsetX.Value = dir.x * step;
       IconOffsetY.Value = dir.y * step;

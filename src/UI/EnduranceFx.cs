@@ -19,7 +19,7 @@ namespace ValHUD.UI
         public float EdgeAlpha;     // the threshold line on the bar edge
         public float FlashAlpha;    // 0..1 drain pulse, 0 = off
         public bool Visible;        // threshold and max both set
-        public bool Working;        // the active state
+        public bool Active;         // the active state
         // Gradient length: the active or the dormant setting.
         public float Ramp = 1f;
 
@@ -42,7 +42,7 @@ namespace ValHUD.UI
             Visible = threshold > 0f && max > 0f;
             if (!Visible)
             {
-                Working = false;
+                Active = false;
                 // The last reading keeps following while untracked, so re-enabling the warning
                 // does not flash for a drop that happened meanwhile.
                 _lastHealth = health;
@@ -53,7 +53,7 @@ namespace ValHUD.UI
             // to the bar's end.
             Pct = Mathf.Clamp01(threshold / max);
             bool on = active ?? health < threshold;
-            Working = on;
+            Active = on;
             float baseOpacity = on ? _spec.EnduranceActiveOpacity : _spec.EnduranceOpacity;
             float baseStart = on ? _spec.EnduranceActiveStartOpacity : _spec.EnduranceStartOpacity;
             Ramp = on ? _spec.EnduranceActiveGradientLength : _spec.EnduranceGradientLength;

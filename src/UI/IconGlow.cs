@@ -328,15 +328,15 @@ internal static class IconGlow
             px[i] = new Color32(255, 255, 255, (byte)(Mathf.Clamp01(mask[i] * scale) * 255f));
         }
 
-        var result = new Texture2D(W, H, TextureFormat.RGBA32, false) { name = "ValHUD glow " + icon.name };
-        result.wrapMode = TextureWrapMode.Clamp;
-        result.filterMode = FilterMode.Bilinear;
-        result.hideFlags = HideFlags.DontUnloadUnusedAsset;
-        result.SetPixels32(px);
-        result.Apply(false, true);
+        var glowTex = new Texture2D(W, H, TextureFormat.RGBA32, false) { name = "ValHUD glow " + icon.name };
+        glowTex.wrapMode = TextureWrapMode.Clamp;
+        glowTex.filterMode = FilterMode.Bilinear;
+        glowTex.hideFlags = HideFlags.DontUnloadUnusedAsset;
+        glowTex.SetPixels32(px);
+        glowTex.Apply(false, true);
 
-        var sprite = Sprite.Create(result, new Rect(0f, 0f, W, H), new Vector2(0.5f, 0.5f), 100f);
-        sprite.name = result.name;
+        var sprite = Sprite.Create(glowTex, new Rect(0f, 0f, W, H), new Vector2(0.5f, 0.5f), 100f);
+        sprite.name = glowTex.name;
         sprite.hideFlags = HideFlags.DontUnloadUnusedAsset;
 
         // The bitmap extends `pad` texels further along each side, so its on-screen

@@ -182,7 +182,7 @@ namespace ValHUD.UI
             {
                 var sc = BarParts.WithAlpha(spec.ShieldColor, spec.ShieldOpacity);
                 // The start colour has its own opacity, separate from the shield colour's.
-                var sce = BarParts.WithAlpha(spec.ShieldStartColor, spec.ShieldStartOpacity);
+                var startColor = BarParts.WithAlpha(spec.ShieldStartColor, spec.ShieldStartOpacity);
                 // Trail colour scaled by the shield opacity.
                 var stc = BarParts.WithOpacity(spec.TrailColor, spec.ShieldOpacity);
                 if (liquidFile != null)
@@ -194,7 +194,7 @@ namespace ValHUD.UI
                     _shieldTrailFloor = _shieldTrailImage.gameObject.AddComponent<LevelFloor>();
                     // gradient from the start colour at the bottom to the shield colour, over the ramp length
                     var vg = _shieldImage.gameObject.AddComponent<VertexGradient>();
-                    vg.Bottom = sce;
+                    vg.Bottom = startColor;
                     vg.Top = sc;
                     vg.Ramp = spec.ShieldGradientLength;
                 }
@@ -207,7 +207,7 @@ namespace ValHUD.UI
                     // Vertical gradient from the start colour (below) to the shield colour (above),
                     // following the fill over the ramp length.
                     _shieldShape.Gradient = GradientDirection.Vertical;
-                    _shieldShape.Color2 = sce;
+                    _shieldShape.Color2 = startColor;
                     _shieldShape.GradientFollowsFill = true;
                     _shieldShape.GradientRamp = spec.ShieldGradientLength;
                     _shieldShape.GradientRampAtStart = true;
@@ -235,9 +235,9 @@ namespace ValHUD.UI
             if (activeFile != null)
             {
                 // A scale of 0.01 or less means the endurance frame uses the normal frame scale.
-                float afs = spec.EnduranceFrameScale > 0.01f ? spec.EnduranceFrameScale : spec.OrbFrameScale;
-                float size2 = d * Mathf.Max(afs, 0.1f);
-                _frameActive = UiUtil.Img("FrameEndurance", _body, Vector2.zero, new Vector2(size2, size2),
+                float activeScale = spec.EnduranceFrameScale > 0.01f ? spec.EnduranceFrameScale : spec.OrbFrameScale;
+                float activeFrameSize = d * Mathf.Max(activeScale, 0.1f);
+                _frameActive = UiUtil.Img("FrameEndurance", _body, Vector2.zero, new Vector2(activeFrameSize, activeFrameSize),
                     Color.white);
                 _frameActive.sprite = activeFile;
                 _frameActive.gameObject.SetActive(false);
@@ -251,8 +251,8 @@ namespace ValHUD.UI
             label.rectTransform.anchoredPosition = BarParts.AttachPoint(root, spec.ValueAttach) +
                                                    new Vector2(spec.ValueX, spec.ValueY);
             _label = new ValueLabel(label, spec.ValueFormatShown);
-            var iconImage = BarParts.CreateIcon(root, spec, c, fallbackIcon);
-            iconImage.anchoredPosition = BarParts.AttachPoint(root, spec.IconAttach) +
+            var icon = BarParts.CreateIcon(root, spec, c, fallbackIcon);
+            icon.anchoredPosition = BarParts.AttachPoint(root, spec.IconAttach) +
                                          new Vector2(spec.IconX, spec.IconY);
             // the shield label hangs off the side of the orb that the label points at, past the frame
             if (spec.ShieldLabel != null && spec.ShieldLabel.Any)
@@ -366,7 +366,7 @@ namespace ValHUD.UI
             _endFx.Update(threshold, current, max, active);
             bool shownOnScreen = _endFx.Visible;
             SetEnduranceActive(shownOnScreen);
-            SwapFrame(shownOnScreen && _endFx.Working);
+            SwapFrame(shownOnScreen && _endFx.Active);
             // While hidden, the layers and cached values are left as they were. The cached values
             // still match the layers, so they stay valid when the meter shows again.
             if (!shownOnScreen) return;

@@ -178,11 +178,11 @@ public class ShapeGraphic : MaskableGraphic
                     Color clear = core;
                     clear.a = 0f;
                     // Intensity above 1 also adds a solid inner band before the fade.
-                    float openOut = Mathf.Clamp((_intensity - 1f) * 0.3f, 0f, 0.6f);
+                    float solidBand = Mathf.Clamp((_intensity - 1f) * 0.3f, 0f, 0.6f);
                     Offset(_poly, _thickness, _tmp);
-                    if (openOut > 0.01f)
+                    if (solidBand > 0.01f)
                     {
-                        Offset(_poly, _thickness * openOut, _mid);
+                        Offset(_poly, _thickness * solidBand, _mid);
                         Ring(vh, _poly, _mid, core, core);
                         Ring(vh, _mid, _tmp, core, clear);
                     }
@@ -403,10 +403,10 @@ public class ShapeGraphic : MaskableGraphic
     {
         // Ticks sit at fractions of the full length, not of the fill, and do not shift with the
         // front profile.
-        float xMin = _rect.xMin + StartInset(), slant = _rect.xMax - xMin, hw = _tickWidth * 0.5f;
+        float xMin = _rect.xMin + StartInset(), length = _rect.xMax - xMin, hw = _tickWidth * 0.5f;
         foreach (float f in _ticks)
         {
-            float cx = xMin + slant * f;
+            float cx = xMin + length * f;
             BarBand(vh, cx - hw, cx + hw);
         }
     }
@@ -461,9 +461,9 @@ public class ShapeGraphic : MaskableGraphic
         for (int i = 0; i < n; i++)
         {
             int j = (i + 1) % n;
-            int a0 = start + i * 2, a1 = a0 + 1, a2 = start + j * 2, a3 = a2 + 1;
-            vh.AddTriangle(a0, a2, a3);
-            vh.AddTriangle(a0, a3, a1);
+            int ai = start + i * 2, bi = ai + 1, aj = start + j * 2, bj = aj + 1;
+            vh.AddTriangle(ai, aj, bj);
+            vh.AddTriangle(ai, bj, bi);
         }
     }
 

@@ -41,11 +41,11 @@ namespace ValHUD.UI {
             Vector2 box = new Vector2(s, s);
             // The glow is built whenever it may ever show, so SetGlow only has to toggle it. Glow
             // then holds either the shape halo or the icon glow.
-            bool auraReady = fx.Glow || spec.GlowWhenReady;
-            bool iconGlow = auraReady && spec.GlowAround == GlowAround.Icon;
+            bool mayGlow = fx.Glow || spec.GlowWhenReady;
+            bool iconGlow = mayGlow && spec.GlowAround == GlowAround.Icon;
 
             _glowOn = fx.Glow;
-            if (auraReady && !iconGlow) {
+            if (mayGlow && !iconGlow) {
                 var glow = UiUtil.Shape("Glow", Root, kind, Vector2.zero, box, fx.GlowColor);
                 glow.Mode = ShapeMode.Halo;
                 glow.Thickness = fx.GlowSize;
@@ -55,19 +55,19 @@ namespace ValHUD.UI {
 
             // There is no border without a background. The background gets exactly one shadow: on
             // the border when there is one, otherwise on the fill.
-            float btt = spec.ShowBackground ? spec.BorderWidth : 0f;
+            float borderWidth = spec.ShowBackground ? spec.BorderWidth : 0f;
             if (spec.ShowBackground) {
                 var fill = UiUtil.Shape("Fill", Root, kind, Vector2.zero, box, spec.Color);
                 // Insetting by the border width keeps the fill inside the border.
-                fill.Inset = btt;
+                fill.Inset = borderWidth;
                 fill.Gradient = spec.Gradient;
                 fill.Color2 = spec.ColorEnd;
-                if (btt <= 0f) { UiUtil.AddShadow(fill, fx); }
+                if (borderWidth <= 0f) { UiUtil.AddShadow(fill, fx); }
             }
-            if (btt > 0f) {
+            if (borderWidth > 0f) {
                 var border = UiUtil.Shape("Border", Root, kind, Vector2.zero, box, spec.BorderColor);
                 border.Mode = ShapeMode.Border;
-                border.Thickness = btt;
+                border.Thickness = borderWidth;
                 UiUtil.AddShadow(border, fx);
             }
 

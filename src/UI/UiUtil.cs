@@ -114,11 +114,11 @@ internal static class UiUtil
         // Passing true includes inactive layers, so hidden ones are corrected too.
         foreach (var s in root.GetComponentsInChildren<Shadow>(true))
         {
-            var keep = s.GetComponent<ShadowOffset>();
-            Vector3 scr = keep != null ? invRot * (Vector3)keep.Screen : screen;
+            var own = s.GetComponent<ShadowOffset>();
+            Vector3 offset = own != null ? invRot * (Vector3)own.Screen : screen;
             // Project the distance onto the layer's own axes, so a flipped root still lands the direction.
             var l2r = root.worldToLocalMatrix * s.transform.localToWorldMatrix;
-            Vector3 local = l2r.inverse.MultiplyVector(scr);
+            Vector3 local = l2r.inverse.MultiplyVector(offset);
             s.effectDistance = new Vector2(local.x, local.y);
         }
     }

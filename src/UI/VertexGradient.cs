@@ -25,8 +25,7 @@ namespace ValHUD.UI {
         private static readonly List<UIVertex> _part = new List<UIVertex>(8);
 
         public override void ModifyMesh(VertexHelper vh) {
-            int count = vh.currentVertCount;
-            if (!IsActive() || count == 0) { return; }
+            if (!IsActive() || vh.currentVertCount == 0) { return; }
             vh.GetUIVertexStream(_in);
             float min = float.MaxValue, max = float.MinValue;
             foreach (var v in _in) {

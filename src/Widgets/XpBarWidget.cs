@@ -116,13 +116,13 @@ namespace ValHUD.Widgets
             if (Root.gameObject.activeSelf != has) Root.gameObject.SetActive(has);
             if (!has) return;
             // The first reading snaps the bar and its trail instead of animating from empty.
-            float fraction = xp.Fraction * 1000f;
+            float value = xp.Fraction * 1000f;
             if (!_snapped)
             {
-                _bar.SnapTrail(fraction, 1000f);
+                _bar.SnapTrail(value, 1000f);
                 _snapped = true;
             }
-            _bar.UpdateValue(fraction, 1000f, dt);
+            _bar.UpdateValue(value, 1000f, dt);
             if (_pointsMode) TickIcon(player);
             if (_talent != null) TickTalent(player);
             if (!_showText) return;
@@ -167,7 +167,7 @@ namespace ValHUD.Widgets
             // The flash: a sine over the icon's own alpha.
             float alpha = 1f;
             if (_flash && !EditMode.Active && !HudConfig.Xp.IconPreview.Value)
-                alpha = Mathf.Lerp(0.3f, 1f, (Mathf.Sin(Time.unscaledTime * _flashSpeed * 6.2831855f) + 1f) * 0.5f);
+                alpha = Mathf.Lerp(0.3f, 1f, (Mathf.Sin(Time.unscaledTime * _flashSpeed * (2f * Mathf.PI)) + 1f) * 0.5f);
             // The alpha is only written when it differs, so a steady icon leaves the CanvasGroup
             // untouched.
             if (!Mathf.Approximately(_iconGroup.alpha, alpha)) _iconGroup.alpha = alpha;
@@ -198,7 +198,7 @@ namespace ValHUD.Widgets
             if (!show) return;
             float alpha = 1f;
             if (_talentFlash && !EditMode.Active && !HudConfig.Xp.TalentPreview.Value)
-                alpha = Mathf.Lerp(0.3f, 1f, (Mathf.Sin(Time.unscaledTime * _talentSpeed * 6.2831855f) + 1f) * 0.5f);
+                alpha = Mathf.Lerp(0.3f, 1f, (Mathf.Sin(Time.unscaledTime * _talentSpeed * (2f * Mathf.PI)) + 1f) * 0.5f);
             if (!Mathf.Approximately(_talentGroup.alpha, alpha)) _talentGroup.alpha = alpha;
         }
 

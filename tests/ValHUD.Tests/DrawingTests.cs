@@ -42,13 +42,13 @@ public class DrawingTests
         var root = NewRoot();
         var bar = new StatBar(root, HudConfig.Resolve().Health, ShapeKind.Plus);
         var ticks = Layer(root, "Divisions");
-        int Quads(float max)
+        int VertexCount(float max)
         {
             bar.UpdateValue(max, max, 0.1f);
             ticks.Rebuild();
             return ticks.MeshVertices.Count;
         }
-        int at100 = Quads(100f), at150 = Quads(150f);
+        int at100 = VertexCount(100f), at150 = VertexCount(150f);
         Assert.True(at100 > 0);
         Assert.Equal(at100 / 9 * 7, at150); // 9 marks every 10, then 7 marks every 20
     }
