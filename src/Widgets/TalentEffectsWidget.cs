@@ -37,7 +37,7 @@ namespace ValHUD.Widgets
         private readonly List<Row> _rows = new List<Row>();
         private readonly List<StatusEffect> _effects = new List<StatusEffect>();
         private TalentEffectsSpec _spec;
-        private Sprite _sample;
+        private Sprite _sampleIcon;
 
         // Preview times for the sample effects.
         private static readonly string[] SampleTimes = { "1:30", "0:45", "12:00", "0:08" };
@@ -85,7 +85,7 @@ namespace ValHUD.Widgets
                 row.Root.gameObject.SetActive(false);
                 _rows.Add(row);
             }
-            _sample = IconLoader.Get("tree.png", false);
+            _sampleIcon = IconLoader.Get("tree.png", false);
             // A zero deadline makes the first Tick after a build poll at once.
             _next = 0f;
             _wasEditing = false;
@@ -118,7 +118,7 @@ namespace ValHUD.Widgets
                 for (; shown < sample && shown < _rows.Count; shown++)
                 {
                     // Sample effects for previewing the layout.
-                    Show(_rows[shown], null, TalentBuffs.Sample(shown) ?? _sample,
+                    Show(_rows[shown], null, TalentBuffs.Sample(shown) ?? _sampleIcon,
                         "Talent effect " + (shown + 1), SampleTimes[shown % SampleTimes.Length]);
                 }
             }
