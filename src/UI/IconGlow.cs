@@ -328,24 +328,7 @@ internal static class IconGlow
             px[i] = new Color32(255, 255, 255, (byte)(Mathf.Clamp01(mask[i] * scale) * 255f));
         }
 
-        var glowTex = new Texture2D(W, H, TextureFormat.RGBA32, false) { name = "ValHUD glow " + icon.name };
-        glowTex.wrapMode = TextureWrapMode.Clamp;
-        glowTex.filterMode = FilterMode.Bilinear;
-        glowTex.hideFlags = HideFlags.DontUnloadUnusedAsset;
-        glowTex.SetPixels32(px);
-        glowTex.Apply(false, true);
-
-        var sprite = Sprite.Create(glowTex, new Rect(0f, 0f, W, H), new Vector2(0.5f, 0.5f), 100f);
-        sprite.name = glowTex.name;
-        sprite.hideFlags = HideFlags.DontUnloadUnusedAsset;
-
-        // The bitmap extends `pad` texels further along each side, so its on-screen
-        // rect is bigger by exactly that ratio.
-        return new Result
-        {
-            Sprite = sprite,
-            Scale = new Vector2((float)W / w, (float)H / h),
-        };
+        return Finish(px, W, H, w, h, "ValHUD glow " + icon.name);
     }
 
     /// <summary>
